@@ -389,7 +389,7 @@ namespace GlobalData
             CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read);
 
             byte[] plainText = new byte[CipherBytes.Length];
-            int decryptedCount = cryptoStream.Read(plainText, 0, plainText.Length);
+            int decryptedCount = cryptoStream.ReadAtLeast(plainText, plainText.Length, false);
             memoryStream.Close();
             cryptoStream.Close();
             string DecryptedPassword = System.Text.Encoding.Unicode.GetString(plainText, 0, decryptedCount);

@@ -1,7 +1,6 @@
 using RxAutoRefill;
 using System;
 using System.Data;
-using GARLADOR.BLL;
 
 namespace RxAutoTransmit
 {
