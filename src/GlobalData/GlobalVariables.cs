@@ -78,11 +78,8 @@ namespace GlobalData
         {
             get
             {
-                // Reads _CurrentDate, not _CurrentDateTime, so this getter always returns the same
-                // value as CurrentDate. A value set through CurrentDateTime is stored but never
-                // comes back from this getter.
-                return new DateTime(_CurrentDate.Year, _CurrentDate.Month,
-               _CurrentDate.Day, DateTime.Now.Hour, DateTime.Now.Minute,
+                return new DateTime(_CurrentDateTime.Year, _CurrentDateTime.Month,
+               _CurrentDateTime.Day, DateTime.Now.Hour, DateTime.Now.Minute,
                DateTime.Now.Second);
             }
             set { _CurrentDateTime = value; }
@@ -638,10 +635,8 @@ namespace GlobalData
                 // When more than one row matches, only the first row Select returns is used.
                 if (d != null && d.Length != 0)
                 {
-                    // A database null in the cell is DBNull, not null, so it fails this check and
-                    // comes back as an empty string rather than DefaultValue. DefaultValue is
-                    // returned only when nothing matches or the table is null or empty.
-                    return d[0][FSearch] == null ? DefaultValue :
+                    // A database null in the cell comes back as DefaultValue.
+                    return d[0][FSearch] == DBNull.Value ? DefaultValue :
                            d[0][FSearch].ToString().Trim();
                 }
                 else
@@ -782,12 +777,14 @@ namespace GlobalData
 
         #region---Database Auto BackUp---
         /// <summary>
-        /// The interval is kept as text in milliseconds, so 1800000 ms is 30 minutes. The public
-        /// TimeInterval below is a separate field that does not read this value, so it starts as
-        /// null.
+        /// The interval is kept as text in milliseconds, so 1800000 ms is 30 minutes.
         /// </summary>
         private static string _TimeInterval = "1800000";
-        public static string TimeInterval;
+        public static string TimeInterval
+        {
+            get { return GlobalVariables._TimeInterval; }
+            set { GlobalVariables._TimeInterval = value; }
+        }
 
         private static string _DataBaseBackupPath = "";
         public static string DataBaseBackupPath
