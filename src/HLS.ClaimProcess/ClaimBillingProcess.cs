@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using GlobalData;
 
 namespace HLS.ClaimProcess
 {
@@ -45,44 +46,43 @@ namespace HLS.ClaimProcess
             StringBuilder body = new StringBuilder();
             foreach (string rxId in rxIds)
             {
-                DataTable dt = HLS.BLL.DB.Execute(CommandType.StoredProcedure, "rxp_GetClaimData", "@RxID", rxId);
+                DataTable dt = HLS.BLL.DB.GetData("rxp_GetClaimData", "@RxID", rxId);
                 if (dt.Rows.Count == 0)
                     return "$hlserror$Rx# " + rxId + " not found";
-                DataRow r = dt.Rows[0];
-                if (Text(r, "PlanStatus") != "1" || Text(r, "Plan_BIN") == "")
-                    return "$hlserror$No active insurance plan with a BIN for Rx# " + Text(r, "RxID");
-                if (Text(r, "NDC_ProductID") == "")
-                    return "$hlserror$No NDC for Rx# " + Text(r, "RxID");
+                if (ClsGeneral.GetDataField(dt, "PlanStatus", 0) != "1" || ClsGeneral.GetDataField(dt, "Plan_BIN", 0) == "")
+                    return "$hlserror$No active insurance plan with a BIN for Rx# " + ClsGeneral.GetDataField(dt, "RxID", 0);
+                if (ClsGeneral.GetDataField(dt, "NDC_ProductID", 0) == "")
+                    return "$hlserror$No NDC for Rx# " + ClsGeneral.GetDataField(dt, "RxID", 0);
                 if (body.Length == 0)
                 {
                     TransactionHeader = new TransactionHeader
                     {
-                        BIN = Text(r, "Plan_BIN"), VERSION = "D0", TRANSACTIONCODE = "B1", PROCESSORCONTROLNUMBER = Text(r, "Plan_PCN"),
-                        TRANSACTIONCOUNT = rxIds.Length.ToString(), SERVICEPROVIDERIDQUALIFIER = "01", SERVICEPROVIDERID = GlobalData.GlobalVariables.PHNPI,
+                        BIN = ClsGeneral.GetDataField(dt, "Plan_BIN", 0), VERSION = "D0", TRANSACTIONCODE = "B1", PROCESSORCONTROLNUMBER = ClsGeneral.GetDataField(dt, "Plan_PCN", 0),
+                        TRANSACTIONCOUNT = rxIds.Length.ToString(), SERVICEPROVIDERIDQUALIFIER = "01", SERVICEPROVIDERID = GlobalVariables.PHNPI,
                         DATEOFSERVICE = DateTime.Now.ToString("yyyyMMdd"), SOFTWAREVENDORCERTIFICATIONID = ""
                     };
                     body.Append(WriteHeader(TransactionHeader));
-                    body.Append(WriteSegment(new Patient { PATIENTIDQUALIFIER = "99", PATIENTID = Text(r, "PatientID"), DATEOFBIRTH = Date(r, "DOB"), PATIENTGENDERCODE = Text(r, "Gender"), PATIENTFIRSTNAME = Text(r, "PatFirstName"), PATIENTLASTNAME = Text(r, "PatLastName") }));
-                    body.Append(WriteSegment(new Insurance { CARDHOLDERID = Text(r, "CardholderID"), GROUPID = Text(r, "GroupID"), PERSONCODE = Text(r, "PersonCode"), PATIENTRELATIONSHIPCODE = Text(r, "Relationship") }));
+                    body.Append(WriteSegment(new Patient { PATIENTIDQUALIFIER = "99", PATIENTID = ClsGeneral.GetDataField(dt, "PatientID", 0), DATEOFBIRTH = Date(dt, "DOB"), PATIENTGENDERCODE = ClsGeneral.GetDataField(dt, "Gender", 0), PATIENTFIRSTNAME = ClsGeneral.GetDataField(dt, "PatFirstName", 0), PATIENTLASTNAME = ClsGeneral.GetDataField(dt, "PatLastName", 0) }));
+                    body.Append(WriteSegment(new Insurance { CARDHOLDERID = ClsGeneral.GetDataField(dt, "CardholderID", 0), GROUPID = ClsGeneral.GetDataField(dt, "GroupID", 0), PERSONCODE = ClsGeneral.GetDataField(dt, "PersonCode", 0), PATIENTRELATIONSHIPCODE = ClsGeneral.GetDataField(dt, "Relationship", 0) }));
                 }
-                decimal qty = Number(r, "Qty"), ingredient = Math.Round(qty * Number(r, "Drug_AWP"), 2), fee = Number(r, "Dispensing_Fee");
-                decimal usual = Text(r, "Price") == "" ? ingredient + fee : Number(r, "Price");
+                decimal qty = Number(dt, "Qty"), ingredient = Math.Round(qty * Number(dt, "Drug_AWP"), 2), fee = Number(dt, "Dispensing_Fee");
+                decimal usual = ClsGeneral.GetDataField(dt, "Price", 0) == "" ? ingredient + fee : Number(dt, "Price");
                 body.Append(GroupSeparator);
                 body.Append(WriteSegment(new Claim
                 {
-                    PRESCRIPTIONSERVICEREFERENCENUMBERQUALIFIER = "1", PRESCRIPTIONSERVICEREFERENCENUMBER = Text(r, "RxID"), PRODUCTSERVICEIDQUALIFIER = "03", PRODUCTSERVICEID = Text(r, "NDC_ProductID"),
-                    QUANTITYDISPENSED = Math.Round(qty * 1000).ToString("0"), FILLNUMBER = Text(r, "RefillNo") == "" ? "0" : Text(r, "RefillNo"), DAYSSUPPLY = Text(r, "Days"), COMPOUNDCODE = "1",
-                    DISPENSEASWRITTEN = Text(r, "DAW") == "" ? "0" : Text(r, "DAW"), DATEPRESCRIPTIONWRITTEN = Date(r, "Written_Date"), NUMBEROFREFILLSAUTHORIZED = Text(r, "Refills"), PRESCRIPTIONORIGINCODE = "1"
+                    PRESCRIPTIONSERVICEREFERENCENUMBERQUALIFIER = "1", PRESCRIPTIONSERVICEREFERENCENUMBER = ClsGeneral.GetDataField(dt, "RxID", 0), PRODUCTSERVICEIDQUALIFIER = "03", PRODUCTSERVICEID = ClsGeneral.GetDataField(dt, "NDC_ProductID", 0),
+                    QUANTITYDISPENSED = Math.Round(qty * 1000).ToString("0"), FILLNUMBER = ClsGeneral.GetDataField(dt, "RefillNo", 0) == "" ? "0" : ClsGeneral.GetDataField(dt, "RefillNo", 0), DAYSSUPPLY = ClsGeneral.GetDataField(dt, "Days", 0), COMPOUNDCODE = "1",
+                    DISPENSEASWRITTEN = ClsGeneral.GetDataField(dt, "DAW", 0) == "" ? "0" : ClsGeneral.GetDataField(dt, "DAW", 0), DATEPRESCRIPTIONWRITTEN = Date(dt, "Written_Date"), NUMBEROFREFILLSAUTHORIZED = ClsGeneral.GetDataField(dt, "Refills", 0), PRESCRIPTIONORIGINCODE = "1"
                 }));
-                body.Append(WriteSegment(new Prescriber { PRESCRIBERIDQUALIFIER = "01", PRESCRIBERID = Text(r, "PrescriberNPI") }));
+                body.Append(WriteSegment(new Prescriber { PRESCRIBERIDQUALIFIER = "01", PRESCRIBERID = ClsGeneral.GetDataField(dt, "PrescriberNPI", 0) }));
                 body.Append(WriteSegment(new Pricing { INGREDIENTCOSTSUBMITTED = Overpunch(ingredient), DISPENSINGFEESUBMITTED = Overpunch(fee), USUALANDCUSTOMARYCHARGE = Overpunch(usual), GROSSAMOUNTDUE = Overpunch(ingredient + fee), BASISOFCOSTDETERMINATION = "01" }));
-                DataTable dur = HLS.BLL.DB.Execute(CommandType.StoredProcedure, "rxp_GetClaimDur", "@RxID", rxId);
+                DataTable dur = HLS.BLL.DB.GetData("rxp_GetClaimDur", "@RxID", rxId);
                 if (dur.Rows.Count > 0)
                 {
                     StringBuilder segment = new StringBuilder().Append(SegmentSeparator).Append(FieldSeparator).Append("AM08");
                     for (int i = 0; i < dur.Rows.Count; i++)
-                        segment.Append(FieldSeparator).Append("7E").Append(i + 1).Append(FieldSeparator).Append("E4").Append(Text(dur.Rows[i], "ReasonForServiceCode"))
-                            .Append(FieldSeparator).Append("E5").Append(Text(dur.Rows[i], "ProfessionalServiceCode")).Append(FieldSeparator).Append("E6").Append(Text(dur.Rows[i], "ResultOfServiceCode"));
+                        segment.Append(FieldSeparator).Append("7E").Append(i + 1).Append(FieldSeparator).Append("E4").Append(ClsGeneral.GetDataField(dur, "ReasonForServiceCode", i))
+                            .Append(FieldSeparator).Append("E5").Append(ClsGeneral.GetDataField(dur, "ProfessionalServiceCode", i)).Append(FieldSeparator).Append("E6").Append(ClsGeneral.GetDataField(dur, "ResultOfServiceCode", i));
                     body.Append(segment);
                 }
             }
@@ -103,13 +103,13 @@ namespace HLS.ClaimProcess
                 {
                     using (HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(WaitSeconds) })
                     {
-                        HttpResponseMessage answer = client.PostAsync(GlobalData.GlobalVariables.RelayHealthUrl, new StringContent(request, Encoding.UTF8, "text/plain")).Result;
+                        HttpResponseMessage answer = client.PostAsync(GlobalVariables.RelayHealthUrl, new StringContent(request, Encoding.UTF8, "text/plain")).Result;
                         if (!answer.IsSuccessStatusCode)
                             return "$hlserror$Claims gateway answered " + (int)answer.StatusCode + " " + answer.ReasonPhrase;
                         return answer.Content.ReadAsStringAsync().Result;
                     }
                 }
-                string datapath = GlobalData.ClsGeneral.ReadFile("rsiwcomm.cfg", "DATAPATH=");
+                string datapath = ClsGeneral.ReadFile("rsiwcomm.cfg", "DATAPATH=");
                 if (datapath.Trim() == "")
                     datapath = @"C:\HLS";
                 Directory.CreateDirectory(datapath);
@@ -238,21 +238,16 @@ namespace HLS.ClaimProcess
             return digits.Substring(0, digits.Length - 1) + (amount < 0 ? "}JKLMNOPQR" : "{ABCDEFGHI")[last];
         }
 
-        private static string Text(DataRow row, string column)
-        {
-            return row[column] == DBNull.Value ? "" : row[column].ToString().Trim();
-        }
-
-        private static decimal Number(DataRow row, string column)
+        private static decimal Number(DataTable dt, string column)
         {
             decimal value;
-            return decimal.TryParse(Text(row, column), out value) ? value : 0;
+            return decimal.TryParse(ClsGeneral.GetDataField(dt, column, 0), out value) ? value : 0;
         }
 
-        private static string Date(DataRow row, string column)
+        private static string Date(DataTable dt, string column)
         {
             DateTime value;
-            return DateTime.TryParse(Text(row, column), out value) ? value.ToString("yyyyMMdd") : "";
+            return DateTime.TryParse(ClsGeneral.GetDataField(dt, column, 0), out value) ? value.ToString("yyyyMMdd") : "";
         }
     }
 }
