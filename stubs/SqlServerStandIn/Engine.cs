@@ -1,3 +1,5 @@
+// Part of the stand-in for Microsoft SQL Server, not SQL Server itself: runs the program's T-SQL
+// batches and stored procedures on a SQLite database.
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn;

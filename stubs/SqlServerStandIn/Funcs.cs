@@ -1,3 +1,5 @@
+// Part of the stand-in for Microsoft SQL Server, not SQL Server itself: the T-SQL built-in
+// functions the program uses, written as SQLite functions.
 using System.Globalization;
 using Microsoft.Data.Sqlite;
 

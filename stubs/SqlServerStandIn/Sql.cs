@@ -1,3 +1,5 @@
+// Part of the stand-in for Microsoft SQL Server, not SQL Server itself: translates the program's
+// T-SQL statements into SQLite.
 using System.Text;
 
 namespace SqlServerStandIn;

@@ -1,3 +1,5 @@
+// Part of the stand-in for Microsoft SQL Server, not SQL Server itself: the TDS protocol side,
+// speaking to one client connection.
 using System.Net.Sockets;
 using System.Text;
 
