@@ -211,9 +211,7 @@ namespace HLS.ClaimProcess
             StringBuilder text = new StringBuilder();
             foreach (PropertyInfo p in Fields(typeof(TransactionHeader)))
             {
-                int width = p.GetCustomAttribute<NcpdpField>().Width;
-                string value = ((string)p.GetValue(header) ?? "").Trim();
-                text.Append((value.Length > width ? value.Substring(0, width) : value).PadRight(width));
+                text.Append(ClsGeneral.AddStringToRight((string)p.GetValue(header) ?? "", p.GetCustomAttribute<NcpdpField>().Width, " "));
             }
             return text.ToString();
         }
