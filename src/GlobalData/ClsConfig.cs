@@ -30,7 +30,7 @@ namespace GlobalData
                           else
                               ConfigList.Clear();
 
-                      FileStream fs;
+                      FileStream fs = null;
                       StreamReader sr;
                       try
                       {
@@ -54,7 +54,7 @@ namespace GlobalData
 
                                       if (strarr[0].Trim() != "" && strarr[1].Trim() != "")
                                       {
-                                          ConfigList.Add(strarr[0].ToUpper().Trim(), strarr[1].Trim());
+                                          ConfigList[strarr[0].ToUpper().Trim()] = strarr[1].Trim();
                                       }
 
                                   }
@@ -64,6 +64,8 @@ namespace GlobalData
                       }
                       finally
                       {
+                          if (fs != null)
+                              fs.Close();
                           fs = null;
                           sr = null;
                      

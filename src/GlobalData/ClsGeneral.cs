@@ -568,6 +568,10 @@ namespace GlobalData
             }
             finally
             {
+                if (mailMessage != null)
+                    mailMessage.Dispose();
+                if (smtpClient != null)
+                    smtpClient.Dispose();
                 mailMessage = null;
                 smtpClient = null;
                 mailAddressObj = null;
@@ -704,7 +708,7 @@ namespace GlobalData
 
         public static string ReadFile(string filename, string field)
         {
-            FileStream fs;
+            FileStream fs = null;
             StreamReader sr;
             string test="";
             try
@@ -727,6 +731,8 @@ namespace GlobalData
             }
             finally
             {
+                if (fs != null)
+                    fs.Close();
                 fs = null;
                 sr = null;
             }
@@ -742,10 +748,8 @@ namespace GlobalData
 
             ArrayList arrServiceLevelCode = new ArrayList();
 
-            if (!IsNumeric(strInputCode))
+            if (!IsNumeric(strInputCode) || !int.TryParse(strInputCode, out int InputCode))
                 return null;
-
-            int InputCode = Convert.ToInt32(strInputCode);
 
             bool IsEvenNumber = InputCode % 2 > 0 ? true : false;
             if (IsEvenNumber)
@@ -756,7 +760,7 @@ namespace GlobalData
 
             int tempInputCode = InputCode;
             string serv_code = "";
-            while (InputCode > 0)
+            while (InputCode > 0 && tempInputCode > 0)
             {
                 serv_code = "";
                 if (Isfound(dtSortedServiceCodes, tempInputCode, ref serv_code))

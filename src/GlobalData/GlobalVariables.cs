@@ -629,7 +629,7 @@ namespace GlobalData
                 if (Dt.Columns[FieldFor].DataType.Equals(FieldFor.GetType()))
                     d = Dt.Select(FieldFor + "='" + (FValue ?? string.Empty).Replace("'", "''") + "'");
                 else
-                    d = Dt.Select(FieldFor + "=" + FValue);
+                    d = string.IsNullOrWhiteSpace(FValue) ? null : Dt.Select(FieldFor + "=" + FValue);
 
 
                 // When more than one row matches, only the first row Select returns is used.

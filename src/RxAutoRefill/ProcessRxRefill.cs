@@ -29,6 +29,7 @@ namespace RxAutoRefill
         private RxTransmission objTransmissionLog;
         private System.Data.DataTable DTRxMaster;
         private bool IsTransmissionLocked = false;
+        private bool? RSIRetransmitResult = null;
         private string AutoMaticUserID = "-1";
 
         public static bool WinRarExistance()
@@ -249,6 +250,7 @@ namespace RxAutoRefill
                             catch
                             {
                             }
+                            bool IsTransmitted = false;
                             if (dtresult.Rows[i]["DrugAutoTransmit"].ToString().Trim() == "0")
                             {
                                 try
@@ -300,6 +302,7 @@ namespace RxAutoRefill
                                 bool IsDurRejAIValidator = false;
                                 if (TransmitRx(dtresult.Rows[i]["RecordID"].ToString(), dtresult.Rows[i]["AutoID"].ToString(), dtresult.Rows[i]["tablename"].ToString(), ActiveTransmission, ref IsDurRejAIValidator))
                                 {
+                                    IsTransmitted = true;
                                     GlobalData.DB.GetData("update RX_Process set AlbenorUpload=0 where RecordID='" + dtresult.Rows[i]["RecordID"].ToString() + "'");
                                     GlobalData.DB.GetData("Update " + dtresult.Rows[i]["tablename"].ToString() + " set status = 4,Remarks = '' where recordid = " + dtresult.Rows[i]["AutoID"].ToString());
                                 }
@@ -311,13 +314,17 @@ namespace RxAutoRefill
 
                                     if (TransmitRx(dtresult.Rows[i]["RecordID"].ToString(), dtresult.Rows[i]["AutoID"].ToString(), dtresult.Rows[i]["tablename"].ToString(), ActiveTransmission, ref IsDurRejAIValidator))
                                     {
+                                        IsTransmitted = true;
                                         GlobalData.DB.GetData("update RX_Process set AlbenorUpload=0 where RecordID='" + dtresult.Rows[i]["RecordID"].ToString() + "'");
                                         GlobalData.DB.GetData("Update " + dtresult.Rows[i]["tablename"].ToString() + " set status = 4,Remarks = '' where recordid = " + dtresult.Rows[i]["AutoID"].ToString());
                                     }
                                 }
                             }
                             IsTransmissionLocked = false;
-                            successcount = successcount + 1;
+                            if (IsTransmitted)
+                                successcount = successcount + 1;
+                            else
+                                failcount = failcount + 1;
                             i = i + 1;
                         }
                     }
@@ -741,6 +748,8 @@ namespace RxAutoRefill
                         throw new Exception("Invalid Claim Transmission Setting found..!!\r\nPlease ask for your administrator help..!!");
 
                     }
+                    else if (RSIRetransmitResult != null)
+                        return RSIRetransmitResult.Value;
                 }
 
                 if (resp != "")
@@ -1215,8 +1224,8 @@ namespace RxAutoRefill
                 }
                 else
                 {
-                    objCobDetail.OPResponsibilityAmtQuali = getstring(this._ResQualifier, i, ",");
-                    objCobDetail.OPResponsibilityAmt = getstring(this._ResAmount, i, ",");
+                    objCobDetail.OPResponsibilityAmtQuali = getstring(this._ResQualifier, i - 1, ",");
+                    objCobDetail.OPResponsibilityAmt = getstring(this._ResAmount, i - 1, ",");
 
                 }
                 objCobDetail.BenifitStageQualifier = SearchField(DTRxMaster, "[type]", "Benifit_Stage_Qualifier", "TransmitCode", getstring(GetFieldResponse(arrResp, "ResponsePricing", "BENEFITSTAGEQUALIFIER", ""), i, ","), "RecordID", "");
@@ -1250,6 +1259,7 @@ namespace RxAutoRefill
                 return true;
             else
             {
+                RSIRetransmitResult = null;
                 Process[] mylocalByName = Process.GetProcesses();
                 try
                 {
@@ -1262,7 +1272,7 @@ namespace RxAutoRefill
                                 try
                                 {
                                     p.Kill();
-                                    TransmitRx(Rxid, autoid, TableName, ActiveTransmission, ref IsDURRej);
+                                    RSIRetransmitResult = TransmitRx(Rxid, autoid, TableName, ActiveTransmission, ref IsDURRej);
                                 }
                                 catch (Exception ex)
                                 {

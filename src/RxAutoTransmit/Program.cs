@@ -97,7 +97,7 @@ namespace RxAutoTransmit
                         // fails or returns no rows.
                         GlobalData.GlobalVariables.IsWebTransmission = false;
                         GlobalData.GlobalVariables.RelayHealthUrl = "https://www.claims-gateway.example/eClaimRequest.aspx";
-                        DataTable dwebtr = GlobalData.DB.GetData("select IsWebTransmission,RelayHealthUrl from rx_pharmacy");
+                        DataTable dwebtr = GlobalData.DB.GetData("select IsWebTransmission,RelayHealthUrl from rx_pharmacy where status != 2");
                         if (dwebtr.Rows.Count > 0)
                         {
                             if (dwebtr.Rows[0]["IsWebTransmission"].ToString().Trim() == "1")

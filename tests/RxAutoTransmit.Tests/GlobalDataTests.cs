@@ -117,7 +117,7 @@ namespace RxAutoTransmit.Tests
         }
 
         [Fact]
-        public void ServiceCodesFromTheDatabase()
+        public async Task ServiceCodesFromTheDatabase()
         {
             using (Pharmacy ph = new Pharmacy())
             {
@@ -125,6 +125,10 @@ namespace RxAutoTransmit.Tests
                 Assert.Equal(new object[] { "1", "4", "2" }, ClsGeneral.GetServiceCodes("7").ToArray());
                 Assert.Equal(new object[] { "16", "8" }, ClsGeneral.GetServiceCodes("24").ToArray());
                 Assert.Null(ClsGeneral.GetServiceCodes("x"));
+                ph.Exec("delete from ss_master where Type = 'ServiceLevel' and Code = '2'");
+                Task<ArrayList> unmatched = Task.Run(() => ClsGeneral.GetServiceCodes("6"));
+                Assert.Same(unmatched, await Task.WhenAny(unmatched, Task.Delay(10000)));
+                Assert.Equal(new object[] { "4" }, (await unmatched).ToArray());
             }
         }
 

@@ -1,5 +1,8 @@
 using System;
 using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace RxAutoTransmit.Tests
@@ -46,8 +49,8 @@ namespace RxAutoTransmit.Tests
         {
             using (Pharmacy ph = new Pharmacy())
             {
-                ph.Seed().StartSwitch("COVER=610014");
                 ph.Exec("insert into rx_pharmacy (Name, NPI, Status, IsWebTransmission, RelayHealthUrl) values ('Closed', '9999999999', 2, 0, '')");
+                ph.Seed().StartSwitch("COVER=610014");
                 ph.Run();
                 string request = ph.Value("select ClaimRequest from Rx_ClaimTransmission");
                 Assert.Equal("1234567893     ", request.Substring(23, 15));
@@ -105,6 +108,8 @@ namespace RxAutoTransmit.Tests
                 Assert.Equal("610014", cob["OP_Id"]);
                 Assert.Equal(ph.Value("select RecordID from Rx_Master where Type = 'OP_Coverage_Type' and TransmitCode = '01'"), cob["OP_Coverage_Type"]);
                 Assert.Equal(71.5m, Convert.ToDecimal(ph.Value("select BenifitStageAmt from rx_cobdetail where AmtPaidQualifier = '898'")));
+                string copayQualifier = ph.Value("select RecordID from Rx_Master where Type = 'OP_Patient_Res_Amt_Qualifier' and TransmitCode = '05'");
+                Assert.Equal(5m, Convert.ToDecimal(ph.Value("select OPResponsibilityAmt from rx_cobdetail where OPResponsibilityAmtQuali = '" + copayQualifier + "'")));
                 Assert.Contains("Total Auto Transmission Rx# Success : 1", ph.Value("select Description from Rx_DailyActivityLog where Description like 'Total%Success%'"));
             }
         }
@@ -135,6 +140,36 @@ namespace RxAutoTransmit.Tests
                 DataRow row = ph.Query("select Status, Remarks from Rx_AutoTransmitQueue where RxID = " + silent).Rows[0];
                 Assert.Equal("5", row["Status"]);
                 Assert.Contains("refused", row["Remarks"].ToString());
+            }
+        }
+
+        [Fact]
+        public void J6_RsiClaimRetransmittedAfterTheHungCommProgramIsRestarted()
+        {
+            using (Pharmacy ph = new Pharmacy())
+            {
+                ph.Seed().StartSwitch("COVER=610014");
+                ph.Exec("update RX_Miscellaneous set ActiveTransmission = ''; update rx_pharmacy set IsWebTransmission = 0");
+                File.WriteAllText(Path.Combine(ph.Dir, "rsiwcomm.cfg"), "DATAPATH=CLAIMS\n");
+                string hung = Path.Combine(ph.Dir, "hung", "rsiwcomm.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(hung));
+                File.Copy("/bin/sleep", hung);
+                // A comm program that never answers; once the program kills it, the stand-in takes its place.
+                using (Process comm = Process.Start(hung, "300"))
+                {
+                    Task.Run(() =>
+                    {
+                        comm.WaitForExit();
+                        Process.Start(new ProcessStartInfo(Path.Combine(ph.Dir, "RSI\\rsiwcomm.exe")) { WorkingDirectory = ph.Dir }).WaitForExit();
+                    });
+                    ph.Run();
+                    if (!comm.HasExited)
+                        comm.Kill();
+                }
+                Assert.Equal("2", ph.Value("select count(*) from Rx_ClaimTransmission"));
+                Assert.Equal("1", ph.Value("select IsClaimAccepted from Rx_ClaimTransmission order by RecordID desc"));
+                Assert.Equal("4", ph.Value("select Status from Rx_AutoTransmitQueue"));
+                Assert.Contains("Success : 1", ph.Value("select Description from Rx_DailyActivityLog where Description like 'Total%Success%'"));
             }
         }
     }

@@ -41,6 +41,7 @@ namespace RxAutoTransmit.Tests
                     Assert.Contains(remarks[i], queue.Rows[i]["Remarks"].ToString());
                 }
                 Assert.Equal("0", ph.Value("select count(*) from Rx_ClaimTransmission"));
+                Assert.Contains("Failed : 11", ph.Value("select Description from Rx_DailyActivityLog where Description like 'Total%Failed%'"));
 
                 ph.Exec("update RX_Miscellaneous set DaysForTransmit = 0");
                 string rx = ph.AddRx();
