@@ -748,7 +748,7 @@ namespace GlobalData
 
             ArrayList arrServiceLevelCode = new ArrayList();
 
-            if (!IsNumeric(strInputCode) || !int.TryParse(strInputCode, out int InputCode))
+            if (!int.TryParse(strInputCode, out int InputCode))
                 return null;
 
             bool IsEvenNumber = InputCode % 2 > 0 ? true : false;
